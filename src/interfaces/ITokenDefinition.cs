@@ -1,0 +1,7 @@
+namespace appupdatercommon.interfaces
+{
+    public interface ITokenDefinition
+    {
+        int Match(string input);
+    }
+}
