@@ -25,13 +25,11 @@ namespace appupdatercommon.helpers
 			string path;
 			if (timeStamped)
 			{
-				// The folder is joined to the file name with no separator, so logFolder must end
-				// with a path separator.
-				path = string.Format(@"{0}" + logName + ".{1}.log", dir, DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss-ffff"));
+				path = Path.Combine(dir, string.Format(logName + ".{0}.log", DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss-ffff")));
 			}
 			else {
 
-				path = string.Format(@"{0}" + logName + ".log", dir);
+				path = Path.Combine(dir, logName + ".log");
 			}
 			// Append mode never truncates, so a file name that repeats keeps adding lines to the
 			// same log.

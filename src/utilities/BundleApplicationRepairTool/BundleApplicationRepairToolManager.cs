@@ -184,7 +184,7 @@ namespace appupdatercommon.utilities.BundleApplicationRepairTool
 
             // Load as Xml document
             XElement xml = XElement.Load(MetadataFilePath);
-            XElement lastNode = xml.Descendants().Last();
+            XElement lastNode = xml.Descendants().LastOrDefault();
 
             if (lastNode == null)
             {
