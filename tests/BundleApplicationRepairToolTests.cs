@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using appupdatercommon.CoreLanguage.TypeExtensions;
 using appupdatercommon.utilities.BundleApplicationRepairTool;
 using Xunit;
@@ -52,6 +53,28 @@ namespace appupdatercommon.tests
             Directory.CreateDirectory(UpdateMetadataFileHelper.BartAppDataDir);
             File.WriteAllText(UpdateMetadataFileHelper.MetadataFilePath, "<UpdateAttempts />");
             Assert.Null(UpdateMetadataFileHelper.GetMostRecentUpdateAttempt());
+        }
+
+        [Fact]
+        public void CreateBartLauncherScheduledTaskRecordsTheLauncherDaily()
+        {
+            string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + path);
+            Environment.SetEnvironmentVariable("SCHTASKS_DIR", Path.Combine(configHome, "schtasks"));
+            try
+            {
+                new BundleApplicationRepairToolManager().CreateBartLauncherScheduledTask();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("SCHTASKS_DIR", null);
+            }
+
+            string task = File.ReadAllText(Directory.GetFiles(Path.Combine(configHome, "schtasks")).Single());
+            Assert.Contains(BundleApplicationRepairToolManager.AuLauncherExecutableFilePath, task);
+            Assert.Contains("DAILY", task);
         }
     }
 }
