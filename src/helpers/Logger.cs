@@ -25,7 +25,7 @@ namespace appupdatercommon.helpers
 			string path;
 			if (timeStamped)
 			{
-				path = Path.Combine(dir, string.Format(logName + ".{0}.log", DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss-ffff")));
+				path = Path.Combine(dir, string.Format(logName + ".{0}.log", DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-ffff")));
 			}
 			else {
 
@@ -90,7 +90,7 @@ namespace appupdatercommon.helpers
 
 			try
 			{
-				string line = string.Format("({0})({1}) {2} - {3} -- {4}\r\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"),
+				string line = string.Format("({0})({1}) {2} - {3} -- {4}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
 					Thread.CurrentThread.Name, logName, msgLevel, message);
 
 				byte[] bytes = utf8.GetBytes(line);

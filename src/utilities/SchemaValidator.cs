@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -75,6 +76,16 @@ namespace appupdatercommon.utilities
                 return false;
             }
             catch (XmlException)
+            {
+                ExceptionThrown = true;
+                return false;
+            }
+            catch (XmlSchemaException)
+            {
+                ExceptionThrown = true;
+                return false;
+            }
+            catch (UnauthorizedAccessException)
             {
                 ExceptionThrown = true;
                 return false;

@@ -227,13 +227,13 @@ namespace appupdatercommon.utilities
                     data.pPolicyCallbackData = IntPtr.Zero;
                     data.pSIPClientData = IntPtr.Zero;
                     data.dwUIChoice = WTD_UI_NONE;
-                    data.fdwRevocationChecks = WTD_REVOKE_NONE;
+                    data.fdwRevocationChecks = WTD_REVOKE_WHOLECHAIN;
                     data.dwUnionChoice = WTD_CHOICE_FILE;
                     data.pFile = pFile;
                     data.dwStateAction = WTD_STATEACTION_IGNORE;
                     data.hWVTStateData = IntPtr.Zero;
                     data.pwszURLReference = IntPtr.Zero;
-                    data.dwProvFlags = SGNR_TYPE_TIMESTAMP;
+                    data.dwProvFlags = WTD_REVOCATION_CHECK_CHAIN;
                     data.dwUIContext = WTD_UICONTEXT_EXECUTE;
                     data.pSignatureSettings = IntPtr.Zero;
 

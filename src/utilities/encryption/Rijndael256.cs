@@ -46,7 +46,7 @@ namespace appupdatercommon.utilities.encryption
             byte[] encryptedBytes = result.Item1;
 
             // Calculate the SHA-1 hash of the encrypted bytes
-            SHA1 sha = SHA1.Create();
+            using SHA1 sha = SHA1.Create();
             byte[] encryptedBytesHash = sha.ComputeHash(encryptedBytes);
 
             // Output is as follows:
@@ -96,7 +96,7 @@ namespace appupdatercommon.utilities.encryption
             }
 
             CoreLanguage.Tuple<byte[], string> result;
-            AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
+            using AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.BlockSize = 128;
             aes.Mode = CipherMode.CFB;
             aes.FeedbackSize = 8;
@@ -183,7 +183,7 @@ namespace appupdatercommon.utilities.encryption
             Array.Copy(encryptedBytes, 37, cipherBytes, 0, cipherBytes.Length);
 
             // Verify encrypted bytes hash
-            SHA1 sha = SHA1.Create();
+            using SHA1 sha = SHA1.Create();
             byte[] hash = sha.ComputeHash(cipherBytes);
 
             for (int i = 0; i < HashLength; i++)
@@ -225,7 +225,7 @@ namespace appupdatercommon.utilities.encryption
 
             MemoryStream ms = null;
             CryptoStream cs = null;
-            AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
+            using AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.BlockSize = 128;
             aes.Mode = CipherMode.CFB;
             aes.FeedbackSize = 8;
