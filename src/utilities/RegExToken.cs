@@ -118,7 +118,7 @@ namespace appupdatercommon.utilities
         public IList<ILexerMatch<T>> GetTokens(string[] input, out string[] unrecognized)
         {
             var retMatches = new List<ILexerMatch<T>>();
-            var unrecognizedtokenList = new List<string>();
+            var unrecognizedTokenList = new List<string>();
             // unrecognized stays null, not empty, when every token matched; input must not be
             // null.
             unrecognized = null;
@@ -127,16 +127,16 @@ namespace appupdatercommon.utilities
                 var retMatch = GetToken(token);
                 if (retMatch == null)
                 {
-                    unrecognizedtokenList.Add(token);
+                    unrecognizedTokenList.Add(token);
                 }
                 else
                 {
                     retMatches.Add(retMatch);
                 }
             }
-            if (unrecognizedtokenList.Count > 0)
+            if (unrecognizedTokenList.Count > 0)
             {
-                unrecognized = unrecognizedtokenList.ToArray();
+                unrecognized = unrecognizedTokenList.ToArray();
             }
             if (retMatches.Count > 0)
             {

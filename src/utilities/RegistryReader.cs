@@ -20,9 +20,9 @@ namespace appupdatercommon.utilities
                 if (RegistryProvider != null)
                     return new RegistryReader(RegistryProvider, hive, key);
 
-                Microsoft.Win32.RegistryKey Registry = GetHiveKey(hive).OpenSubKey(key, false);
+                Microsoft.Win32.RegistryKey registryKey = GetHiveKey(hive).OpenSubKey(key, false);
 
-                return Registry == null ? null : new RegistryReader(new RegistryProvider(Registry), hive, key);
+                return registryKey == null ? null : new RegistryReader(new RegistryProvider(registryKey), hive, key);
             }
             catch (Exception)
             {

@@ -32,23 +32,23 @@ namespace appupdatercommon.utilities
                 if (RegistryProvider != null)
                     return new RegistryWriter(RegistryProvider, hive, key, RegistryProvider.CreatedKey);
 
-                bool CreatedKey = false;
+                bool createdKey = false;
 
                 Microsoft.Win32.RegistryKey hiveKey = GetHiveKey(hive);
 
                 // The key is opened writable. A missing key is then created, so Open never returns
                 // a writer on a key that is absent.
-                Microsoft.Win32.RegistryKey Registry = hiveKey.OpenSubKey(key, true);
+                Microsoft.Win32.RegistryKey registryKey = hiveKey.OpenSubKey(key, true);
 
-                if (Registry == null)
+                if (registryKey == null)
                 {
-                    Registry = hiveKey.CreateSubKey(key);
-                    CreatedKey = true;
+                    registryKey = hiveKey.CreateSubKey(key);
+                    createdKey = true;
                 }
 
-                // CreatedKey lets the caller tell a new key from an existing one, for example to
+                // createdKey lets the caller tell a new key from an existing one, for example to
                 // decide whether to remove it again later.
-                return Registry == null ? null : new RegistryWriter(new RegistryProvider(Registry, CreatedKey), hive, key, CreatedKey);
+                return registryKey == null ? null : new RegistryWriter(new RegistryProvider(registryKey, createdKey), hive, key, createdKey);
             }
             catch (Exception)
             {
@@ -125,11 +125,11 @@ namespace appupdatercommon.utilities
 
             // The key is deleted through its hive and the stored path, because a key cannot delete
             // itself through its own open handle.
-            Microsoft.Win32.RegistryKey HiveKey = GetHiveKey(_hive);
+            Microsoft.Win32.RegistryKey hiveKey = GetHiveKey(_hive);
 
-            if (HiveKey == null) return;
+            if (hiveKey == null) return;
 
-            _provider.DeleteSelf(HiveKey, _keyPath);
+            _provider.DeleteSelf(hiveKey, _keyPath);
 
             // The flag is set even if the provider swallowed an IOException, so later calls assume
             // the key is gone.

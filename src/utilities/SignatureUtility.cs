@@ -26,20 +26,20 @@ namespace appupdatercommon.utilities
             // The signature attribute is replaced with replaceValue before hashing, because the
             // signature cannot cover its own text. The signer must hash the document with the same
             // placeholder in place.
-            string oldHash;
-            // If the tag or attribute is not found, both the text and the hash are empty, so the
-            // check fails.
-            string newXml = ExtractAndReplaceValue(xml, tag, attribute, replaceValue, out oldHash);
+            string signature;
+            // If the tag or attribute is not found, both the text and the signature are empty, so
+            // the check fails.
+            string newXml = ExtractAndReplaceValue(xml, tag, attribute, replaceValue, out signature);
             byte[] hash = ComputeHash(newXml);
-            return ValidateSignature(hash, oldHash, xmlPublicKey, out error);
+            return ValidateSignature(hash, signature, xmlPublicKey, out error);
         }
 
         public static bool ValidateFileHash(byte[] file, string hash)
         {
             // The hex digest is compared without dashes and ignoring case, so an uppercase or
             // lowercase expected hash both match.
-            string HashNoDash = BitConverter.ToString(ComputeHash(file)).Replace("-", "");
-            return HashNoDash.ToLowerInvariant() == hash.ToLowerInvariant();
+            string hashNoDash = BitConverter.ToString(ComputeHash(file)).Replace("-", "");
+            return hashNoDash.ToLowerInvariant() == hash.ToLowerInvariant();
         }
 
         public static byte[] ComputeHash(byte[] data)
@@ -89,23 +89,23 @@ namespace appupdatercommon.utilities
             return (ContentValidationUtility.ComputeSHA512Hash(bytes));
         }
 
-        static string ExtractAndReplaceValue(string xml, string tag, string attribute, string replacevalue, out string oldHash)
+        static string ExtractAndReplaceValue(string xml, string tag, string attribute, string replaceValue, out string signature)
         {
             // The match is lazy, so the first occurrence of the tag that carries the attribute is
             // used. Tag and attribute go into the pattern unescaped.
             string expression = "\\<" + tag + ".+?" + attribute + "=(?<value>['\"].+?['\"])";
-            Regex regexIgnoreCase = new Regex(expression);
-            var m = regexIgnoreCase.Match(xml);
+            Regex regex = new Regex(expression);
+            var m = regex.Match(xml);
             if (m.Success)
             {
                 Group g = m.Groups["value"];
-                oldHash = g.Value.Replace("'", "");
-                oldHash = oldHash.Replace("\"", "");
+                signature = g.Value.Replace("'", "");
+                signature = signature.Replace("\"", "");
                 // Index + 1 and Length - 1 keep the opening and closing quotes, so only the text
                 // between them is replaced.
-                return (xml.Substring(0, g.Index + 1) + replacevalue + xml.Substring(g.Index + g.Length - 1));
+                return (xml.Substring(0, g.Index + 1) + replaceValue + xml.Substring(g.Index + g.Length - 1));
             }
-            oldHash = "";
+            signature = "";
             return "";
         }
 
@@ -229,7 +229,7 @@ namespace appupdatercommon.utilities
                 byte[] exponent = br.ReadBytes(expbytes);
 
                 // ---------  create RSACryptoServiceProvider instance  --------------
-                using (RSACryptoServiceProvider RSA = new RSACryptoServiceProvider())
+                using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
                 {
                     RSAParameters rsaKeyInfo = new RSAParameters()
                     {
@@ -238,10 +238,10 @@ namespace appupdatercommon.utilities
                     };
 
                     //import key parameters into RSA
-                    RSA.ImportParameters(rsaKeyInfo);
+                    rsa.ImportParameters(rsaKeyInfo);
 
                     //get and return the public key in xml format
-                    return RSA.ToXmlString(false);
+                    return rsa.ToXmlString(false);
                 }
             }
             finally

@@ -187,7 +187,7 @@ namespace appupdatercommon.utilities
         #region DLL imports
 
         [DllImport("wintrust.dll", CharSet = CharSet.Unicode, SetLastError = false)]
-        static extern int WinVerifyTrust(IntPtr hWind, IntPtr pgActionID, IntPtr pWVTData);
+        static extern int WinVerifyTrust(IntPtr hWnd, IntPtr pgActionID, IntPtr pWVTData);
 
         [DllImport("wintrust.dll", CharSet = CharSet.Unicode, SetLastError = false)]
         static extern IntPtr WTHelperProvDataFromStateData(IntPtr hStateData);
@@ -207,7 +207,7 @@ namespace appupdatercommon.utilities
             //{00AAC56B-CD44-11d0-8CC2-00C04FC295EE} - GenericActionID
 
             IntPtr pFileName = Marshal.StringToHGlobalAuto(fileName);
-            IntPtr pgActionID = IntPtr.Zero;
+            IntPtr hWnd = IntPtr.Zero;
             Guid guidAction = new Guid("{00AAC56B-CD44-11d0-8CC2-00C04FC295EE}");
             byte[] actionBytes = guidAction.ToByteArray();
             try
@@ -238,9 +238,9 @@ namespace appupdatercommon.utilities
                     data.pSignatureSettings = IntPtr.Zero;
 
                     WINTRUST_SIGNATURE_SETTINGS sigSettings = new WINTRUST_SIGNATURE_SETTINGS();
-                    bool bIsWin7OrGreater = Environment.OSVersion.Version > new Version(6, 2, 0, 0);
+                    bool bIsWin8OrGreater = Environment.OSVersion.Version > new Version(6, 2, 0, 0);
                     IntPtr pSigSettings = IntPtr.Zero;
-                    if (bIsWin7OrGreater)
+                    if (bIsWin8OrGreater)
                     {
                         sigSettings.cbStruct = Marshal.SizeOf(typeof(WINTRUST_SIGNATURE_SETTINGS));
                         sigSettings.dwIndex = 0;
@@ -263,18 +263,18 @@ namespace appupdatercommon.utilities
                             {
                                 Marshal.StructureToPtr(data, pData, false);
 
-                                int result1 = WinVerifyTrust(pgActionID, pGuidAction, pData);
+                                int verifyResult = WinVerifyTrust(hWnd, pGuidAction, pData);
 
-                                if (result1 == unchecked((int)0x800B0100))
+                                if (verifyResult == unchecked((int)0x800B0100))
                                 {
                                     return result;
                                 }
-                                else if (result1 != 0)
+                                else if (verifyResult != 0)
                                 {
                                     return result;
                                 }
 
-                                if (bIsWin7OrGreater)
+                                if (bIsWin8OrGreater)
                                 {
                                     sigSettings = (WINTRUST_SIGNATURE_SETTINGS)Marshal.PtrToStructure(pSigSettings, typeof(WINTRUST_SIGNATURE_SETTINGS));
                                 }
@@ -295,9 +295,9 @@ namespace appupdatercommon.utilities
                                         data.hWVTStateData = IntPtr.Zero;
                                         Marshal.StructureToPtr(data, pData, false);
 
-                                        result1 = WinVerifyTrust(pgActionID, pGuidAction, pData);
+                                        verifyResult = WinVerifyTrust(hWnd, pGuidAction, pData);
 
-                                        if (result1 == 0)
+                                        if (verifyResult == 0)
                                         {
                                             try
                                             {
@@ -335,7 +335,7 @@ namespace appupdatercommon.utilities
                                             {
                                                 data.dwStateAction = WTD_STATEACTION_CLOSE;
                                                 Marshal.StructureToPtr(data, pData, false);
-                                                WinVerifyTrust(pgActionID, pGuidAction, pData);
+                                                WinVerifyTrust(hWnd, pGuidAction, pData);
                                             }
                                         }
                                     }

@@ -13,7 +13,7 @@ namespace appupdatercommon.native.kernel32
         /// zero result means failure; read Marshal.GetLastWin32Error.
         /// </summary>
         [DllImport("kernel32", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern IntPtr GetProcAddress(IntPtr hwnd,
+        public static extern IntPtr GetProcAddress(IntPtr hModule,
                                                    [MarshalAs(UnmanagedType.LPStr)] string procedureName);
 
         [DllImport("kernel32")]
