@@ -19,17 +19,16 @@ namespace appupdatercommon.helpers
 			utf8 = new UTF8Encoding(false, false);
 			level = logLevel;
 
-			string dir = logFolder;
-			Directory.CreateDirectory(dir);
+			Directory.CreateDirectory(logFolder);
 
 			string path;
 			if (timeStamped)
 			{
-				path = Path.Combine(dir, string.Format(logName + ".{0}.log", DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-ffff")));
+				path = Path.Combine(logFolder, string.Format(logName + ".{0}.log", DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss-ffff")));
 			}
 			else {
 
-				path = Path.Combine(dir, logName + ".log");
+				path = Path.Combine(logFolder, logName + ".log");
 			}
 			// Append mode never truncates, so a file name that repeats keeps adding lines to the
 			// same log.

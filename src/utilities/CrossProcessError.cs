@@ -105,8 +105,7 @@ namespace appupdatercommon.utilities
         /// <returns></returns>
         public static ErrorType ParseErrorString(string errorString)
         {
-            string unused;
-            return ParseErrorString(errorString, out unused);
+            return ParseErrorString(errorString, out _);
         }
 
         /// <summary>

@@ -225,7 +225,7 @@ namespace appupdatercommon.utilities
 
                 if (br.ReadByte() != 0x02) return "";
                 // The exponent length is assumed to fit in one short-form byte.
-                int expbytes = (int)br.ReadByte();
+                int expbytes = br.ReadByte();
                 byte[] exponent = br.ReadBytes(expbytes);
 
                 // ---------  create RSACryptoServiceProvider instance  --------------

@@ -200,10 +200,8 @@ namespace appupdatercommon.utilities.encryption
             // If result was null, check if the error message was populated
             if (result.Item1 != null)
             {
-                string s = Encoding.UTF8.GetString(result.Item1);
-
                 // Get the decrypted block as a string
-                return new CoreLanguage.Tuple<string, string>(s, null);
+                return new CoreLanguage.Tuple<string, string>(Encoding.UTF8.GetString(result.Item1), null);
             }
             else
             {
@@ -223,8 +221,6 @@ namespace appupdatercommon.utilities.encryption
                 return new CoreLanguage.Tuple<byte[], string>(null, "The key used for this algorithm must be 256-bits");
             }
 
-            MemoryStream ms = null;
-            CryptoStream cs = null;
             using AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.BlockSize = 128;
             aes.Mode = CipherMode.CFB;
@@ -236,9 +232,9 @@ namespace appupdatercommon.utilities.encryption
             {
                 using (ICryptoTransform aesDecryptor = aes.CreateDecryptor(key.Key, iv))
                 {
-                    using (ms = new MemoryStream())
+                    using (MemoryStream ms = new MemoryStream())
                     {
-                        using (cs = new CryptoStream(ms, aesDecryptor, CryptoStreamMode.Write))
+                        using (CryptoStream cs = new CryptoStream(ms, aesDecryptor, CryptoStreamMode.Write))
                         {
                             cs.Write(encryptedBytes, 0, encryptedBytes.Length);
                         }
